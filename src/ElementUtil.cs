@@ -32,7 +32,7 @@ namespace ILOG.Controls.Gantt
                 xaml = new StreamReader(stream).ReadToEnd();
                 stream.Close();
             }
-            return XamlReader.Load(xaml);
+            return XamlReader.Parse(xaml);
         }
 
         /// <summary>

@@ -1184,18 +1184,16 @@ namespace ILOG.Controls.Gantt
 
 		private GanttBar HitTestBar(MouseEventArgs mouseEvent)
 		{
-			IEnumerable<UIElement> hitTestResult = VisualTreeHelper.FindElementsInHostCoordinates(
-					mouseEvent.GetPosition(null), this);
-
-			foreach (UIElement element in hitTestResult)
+			GanttBar bar = null;
+			VisualTreeHelper.HitTest(this, null, delegate(HitTestResult result)
 			{
-				if (element is GanttBar)
+				for (DependencyObject element = result.VisualHit; element != null && bar == null; element = VisualTreeHelper.GetParent(element))
 				{
-					return element as GanttBar;
+					bar = element as GanttBar;
 				}
-			}
-
-			return null;
+				return bar == null ? HitTestResultBehavior.Continue : HitTestResultBehavior.Stop;
+			}, new PointHitTestParameters(mouseEvent.GetPosition(this)));
+			return bar;
 		}
 
 		private GanttBar CreateConstraintDestination

@@ -233,7 +233,7 @@ namespace ILOG.Controls.Gantt
 		{
 			// Returns null when no presenter shows this definition, for example when its
 			// conditions do not match.
-			return Children.FirstOrDefault(p => ((BarPresenter)p).BarDefinition == barDefinition) as BarPresenter;
+			return Children.OfType<BarPresenter>().FirstOrDefault(p => p.BarDefinition == barDefinition);
 		}
 
 		internal void OnBarDefinitionTemplateChanged(BarDefinition barDefinition)

@@ -155,7 +155,7 @@ namespace ILOG.Controls.Gantt
             int nbOfRows = 0;
             switch (RowPolicy)
             {
-                case TimeScaleRowPolicy.None:
+                case TimeScaleRowPolicy.Manual:
                     break;
                 case TimeScaleRowPolicy.TwoRows:
                     nbOfRows = 2;

@@ -294,7 +294,7 @@ namespace ILOG.Controls.Gantt {
 						break;
 				}
 			}
-			catch (ArgumentOutOfRangeException) {
+			catch (ArgumentException) {
 				result = count < 0 ? DateTime.MinValue : DateTime.MaxValue;
 			}
 			return result;

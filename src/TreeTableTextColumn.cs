@@ -22,7 +22,7 @@ namespace ILOG.Controls.Gantt {
 				d = new StreamReader(s).ReadToEnd();
 				s.Close();
 			}
-			return XamlReader.Load(d) as ControlTemplate;
+			return XamlReader.Parse(d) as ControlTemplate;
 		}
 
 		#region Implementations

@@ -830,7 +830,8 @@ namespace ILOG.Controls.Gantt
 							if (found)
 								return time;
 						}
-						time = time.Date.AddDays(1);
+						else
+							time = time.Date.AddDays(1);
 					}
 				}
 
@@ -859,7 +860,8 @@ namespace ILOG.Controls.Gantt
 							if (found)
 								return time;
 						}
-						time = time.Date.AddDays(1);
+						else
+							time = time.Date.AddDays(1);
 					}
 				}
 			}
