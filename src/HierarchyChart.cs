@@ -97,12 +97,6 @@ namespace ILOG.Controls.Gantt {
             _sheet.BeforeEditBar += OnGanttSheetBeforeEditBar;
             _sheet.QueryGanttBarEditable += OnGanttSheetQueryGanttBarEditable;
 
-            // Forward some of the TreeTable events
-            _table.RowCollapsed += OnTableRowCollapsed;
-            _table.RowCollapsing += OnTableRowCollapsing;
-            _table.RowExpanded += OnTableRowExpanded;
-            _table.RowExpanding += OnTableRowExpanding;
-
             // Sync TimeGrid with TimeScale
             // TimeGrid is managed by GanttSheet.XAML
             TimeGrid timeGrid = _sheet.TimeGrid;

@@ -133,7 +133,7 @@ namespace ILOG.Controls.Gantt
 
 		#region Comparer
         // Compares two elements fetched with a property name or fetch the element itself
-        class MappingNameComparer : IComparer<object>
+        internal class MappingNameComparer : IComparer<object>
         {
             public MappingNameComparer(string mappingName, bool ascending)
             {
