@@ -818,12 +818,9 @@ namespace ILOG.Controls.Gantt
             {
                 return false;
             }
-            if (expandButton)
+            if (expandButton && !IsLeaf(row))
             {
-                if (!IsLeaf(row))
-                {
-                    SetExpanded(_rows[row], !IsRowExpanded(row), false);
-                }
+                SetExpanded(_rows[row], !IsRowExpanded(row), false);
                 return true;
             }
             Focus();
