@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ILOG.Controls.Gantt.Example
+{
+    public partial class App : Application
+    {
+    }
+}
