@@ -226,10 +226,17 @@ namespace ILOG.Controls.Gantt
         /// </summary>
         private void BuildRows()
         {
+            object current = GetValueAt(_currentRow);
             _rows.Clear();
             _levels.Clear();
             _rowIndexes.Clear();
             AddRows(null, 0);
+            // The current row follows its item, or the nearest ancestor still shown.
+            while (current != null && !_rowIndexes.ContainsKey(current))
+            {
+                current = _view.GetParent(current);
+            }
+            _currentRow = current != null ? _rowIndexes[current] : Math.Min(_currentRow, _rows.Count - 1);
         }
 
         private void AddRows(object node, int level)
@@ -269,10 +276,6 @@ namespace ILOG.Controls.Gantt
         private void OnRowsChanged(RowControllerChangeEventArgs e)
         {
             List<object> removed = _selection.Where(item => !_rowIndexes.ContainsKey(item)).ToList();
-            if (_currentRow >= _rows.Count)
-            {
-                _currentRow = _rows.Count - 1;
-            }
             _firstVisibleRow = Math.Max(0, Math.Min(_firstVisibleRow, MaxFirstVisibleRow));
             if (e != null)
             {
@@ -425,10 +428,6 @@ namespace ILOG.Controls.Gantt
                 EndEdit(true);
                 BuildRows();
                 int newCount = SubtreeRowCount(row);
-                if (_currentRow > row && _currentRow < row + oldCount && !expand)
-                {
-                    CurrentRow = row;
-                }
                 OnRowsChanged(newCount > oldCount ? new RowControllerChangeEventArgs(RowControllerAction.Add, row + 1, newCount - oldCount)
                     : oldCount > newCount ? new RowControllerChangeEventArgs(RowControllerAction.Delete, row + 1, oldCount - newCount)
                     : null);
@@ -823,6 +822,7 @@ namespace ILOG.Controls.Gantt
                 SetExpanded(_rows[row], !IsRowExpanded(row), false);
                 return true;
             }
+            CommitEdit();
             Focus();
             bool ctrl;
             bool shift;

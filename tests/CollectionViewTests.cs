@@ -206,5 +206,77 @@ namespace ILOG.Controls.Gantt.Tests
             Assert.Equal(1, _changes[0].Index);
             Assert.Equal("A,B", Children(view, null));
         }
+
+        private class Session : ObservableCollection<Item>, INotifyItemPropertyChanged
+        {
+            public event EventHandler<ItemPropertyChangedEventArgs> ItemPropertyChanged;
+            public event EventHandler PropertyChangeSessionStarted;
+            public event EventHandler PropertyChangeSessionFinished;
+
+            public void Change(Item item, string name)
+            {
+                ItemPropertyChanged(this, new ItemPropertyChangedEventArgs(item, name));
+            }
+
+            public void Start() { PropertyChangeSessionStarted(this, EventArgs.Empty); }
+
+            public void Finish() { PropertyChangeSessionFinished(this, EventArgs.Empty); }
+        }
+
+        [Fact]
+        public void RefreshPolicyDecidesWhatAnItemChangeDoes()
+        {
+            CollectionView view = CreateView();
+            view.SortDescriptions.Add(new SortDescription { PropertyName = "Priority", Direction = SortDirection.Ascending });
+            view.RefreshPolicy = CollectionViewRefreshPolicy.Custom;
+            view.QueryRefreshAction += (sender, e) => e.RefreshAction = CollectionViewRefreshAction.None;
+            _changes.Clear();
+
+            _b.Priority = 5;
+            Assert.Empty(_changes);
+            Assert.Equal("B,A", Children(view, null));
+
+            view.RefreshPolicy = CollectionViewRefreshPolicy.Reset;
+            _b.Priority = 6;
+            Assert.Equal(CollectionViewAction.Reset, _changes.Single().Action);
+            Assert.Equal("A,B", Children(view, null));
+        }
+
+        [Fact]
+        public void ChangesInAPropertySessionEndInOneReset()
+        {
+            Session source = new Session();
+            Item a = new Item("A", null, 2);
+            Item b = new Item("B", null, 1);
+            source.Add(a);
+            source.Add(b);
+            CollectionView view = new CollectionView(source, o => ((Item)o).Parent);
+            view.ViewChanged += (sender, e) => _changes.Add(e);
+
+            source.Start();
+            b.Parent = a;
+            source.Change(b, "Parent");
+            Assert.Empty(_changes);
+            source.Finish();
+
+            Assert.Equal(CollectionViewAction.Reset, _changes.Single().Action);
+            Assert.Equal("B", Children(view, a));
+        }
+
+        [Fact]
+        public void QueryItemIndexPlacesAnAddedItem()
+        {
+            CollectionView view = CreateView();
+            view.QueryItemIndex += (sender, e) =>
+            {
+                Assert.Same(_a, e.Parent);
+                e.Index = 0;
+            };
+
+            Item a3 = Add("A3", _a, 0);
+
+            Assert.Equal("A3,A1,A2", Children(view, _a));
+            Assert.Equal(0, _changes.Last().Index);
+        }
     }
 }
