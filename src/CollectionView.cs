@@ -537,23 +537,13 @@ namespace ILOG.Controls.Gantt
             switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    foreach (object item in e.NewItems)
-                    {
-                        Insert(item);
-                    }
-                    break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (object item in e.OldItems)
-                    {
-                        Remove(item);
-                    }
-                    break;
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (object item in e.OldItems)
+                    foreach (object item in e.OldItems ?? new object[0])
                     {
                         Remove(item);
                     }
-                    foreach (object item in e.NewItems)
+                    foreach (object item in e.NewItems ?? new object[0])
                     {
                         Insert(item);
                     }
