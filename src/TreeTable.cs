@@ -270,7 +270,7 @@ namespace ILOG.Controls.Gantt
 
         /// <summary>
         /// Follows a change of the rows: the selection keeps only rows that are still shown, the
-        /// current row stays in range, the sheet hears of it and the rows are redrawn. A null
+        /// first visible row stays in range, the sheet hears of it and the rows are redrawn. A null
         /// change only redraws.
         /// </summary>
         private void OnRowsChanged(RowControllerChangeEventArgs e)
