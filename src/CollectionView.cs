@@ -192,13 +192,29 @@ namespace ILOG.Controls.Gantt
 
         /// <summary>
         /// Sorts the children below item (null = the root) with comparer, down to depth levels
-        /// (-1 = the whole tree, 1 = the direct children only).
+        /// (-1 = the whole tree, 1 = the direct children only). The order is kept when the view is
+        /// rebuilt; a sort of the whole tree replaces the sorts before it.
         /// </summary>
         public void SortRows(object item, IComparer<object> comparer, int depth)
         {
+            if (item == null && depth < 0)
+            {
+                _rowSorts.Clear();
+            }
+            _rowSorts.Add(Tuple.Create(item ?? Root, comparer, depth));
             SortBelow(item ?? Root, comparer, depth);
             _visible.Clear();
             RaiseViewChanged(new CollectionViewChangeEventArgs(item));
+        }
+
+        /// <summary>
+        /// Forgets the sorts made by SortRows and rebuilds the view in the order of its source and
+        /// of its sort descriptions.
+        /// </summary>
+        public void ClearRowSorts()
+        {
+            _rowSorts.Clear();
+            Refresh();
         }
 
         /// <summary>
@@ -256,6 +272,10 @@ namespace ILOG.Controls.Gantt
             foreach (List<object> list in _children.Values.ToArray())
             {
                 SortList(list, CompareItems);
+            }
+            foreach (Tuple<object, IComparer<object>, int> sort in _rowSorts)
+            {
+                SortBelow(sort.Item1, sort.Item2, sort.Item3);
             }
         }
 
@@ -354,6 +374,7 @@ namespace ILOG.Controls.Gantt
 
         /// <summary>
         /// Returns the group node of a top-level item, creating the group nodes it needs, or Root.
+        /// A level whose value is null leaves the item under the groups of the levels above it.
         /// </summary>
         private object GroupOf(object item)
         {
@@ -364,6 +385,10 @@ namespace ILOG.Controls.Gantt
                 for (int level = 0; level < values.Length; level++)
                 {
                     values[level] = GroupDescriptions[level].GetGroupNameFromItem(item, CultureInfo.CurrentCulture);
+                    if (values[level] == null)
+                    {
+                        break;
+                    }
                     object[] path = new object[level + 1];
                     Array.Copy(values, path, level + 1);
                     node = AddGroup(node, GroupDescriptions[level].CreateGroup(path));
@@ -680,6 +705,7 @@ namespace ILOG.Controls.Gantt
         private readonly Dictionary<object, object> _dataParents = new Dictionary<object, object>();
         private readonly Dictionary<object, object> _groups = new Dictionary<object, object>();
         private readonly Dictionary<object, List<object>> _visible = new Dictionary<object, List<object>>();
+        private readonly List<Tuple<object, IComparer<object>, int>> _rowSorts = new List<Tuple<object, IComparer<object>, int>>();
         private readonly QueryItemIndexEventArgs _queryItemIndexArgs = new QueryItemIndexEventArgs();
         private Predicate<object> _filter;
         private IComparer<object> _sort;

@@ -255,7 +255,7 @@ namespace ILOG.Controls.Gantt
 			Dictionary<int, GanttSheetRow> kept = new Dictionary<int, GanttSheetRow>();
 			foreach (GanttSheetRow row in _displayedRows)
 			{
-				if (!_rowsInvalid && row.Index >= first && row.Index <= last)
+				if (row.Index >= first && row.Index <= last)
 				{
 					kept[row.Index] = row;
 				}
@@ -267,7 +267,8 @@ namespace ILOG.Controls.Gantt
 			for (int i = first; i <= last; i++)
 			{
 				GanttSheetRow row;
-				if (!kept.TryGetValue(i, out row))
+				bool isKept = kept.TryGetValue(i, out row);
+				if (!isKept)
 				{
 					if (free.Count != 0)
 					{
@@ -279,6 +280,9 @@ namespace ILOG.Controls.Gantt
 						row.OwningGanttSheet = this;
 						_rowsPresenter.AddRow(row);
 					}
+				}
+				if (!isKept || _rowsInvalid)
+				{
 					PrepareDisplayedRow(i, row);
 				}
 				newRows.Add(row);

@@ -350,21 +350,20 @@ namespace ILOG.Controls.Gantt
         }
 
         /// <summary>
-        /// Collapses item and every node below it.
+        /// Collapses every node below item, which stays as it is.
         /// </summary>
         public void CollapseAll(object item)
         {
-            SetExpanded(item, false, true);
             SetExpandedBelow(item, level => false);
         }
 
         /// <summary>
-        /// Shows the rows down to outline level (1 = the top-level rows only): the nodes above that
+        /// Shows the rows down to outline level (0 = the top-level rows only): the nodes above that
         /// level are expanded and the others collapsed.
         /// </summary>
         public void ShowOutlineLevel(int level)
         {
-            SetExpandedBelow(null, depth => depth + 1 < level);
+            SetExpandedBelow(null, depth => depth < level);
         }
 
         /// <summary>
@@ -489,7 +488,7 @@ namespace ILOG.Controls.Gantt
             }
             else
             {
-                _view.Refresh();
+                _view.ClearRowSorts();
             }
         }
 
@@ -550,6 +549,7 @@ namespace ILOG.Controls.Gantt
                 value = Math.Max(0, Math.Min(value, MaxFirstVisibleRow));
                 if (value != _firstVisibleRow)
                 {
+                    CommitEdit();
                     _firstVisibleRow = value;
                     RaiseRowControllerChanged(new RowControllerChangeEventArgs(value));
                     InvalidateDisplayedRows();
@@ -1143,7 +1143,7 @@ namespace ILOG.Controls.Gantt
             Stack<TreeTableRow> free = new Stack<TreeTableRow>();
             foreach (TreeTableRow row in _displayedRows)
             {
-                if (!_rowsInvalid && row.Index >= first && row.Index <= last)
+                if (row.Index >= first && row.Index <= last)
                 {
                     kept[row.Index] = row;
                 }
@@ -1156,7 +1156,8 @@ namespace ILOG.Controls.Gantt
             for (int i = first; i <= last; i++)
             {
                 TreeTableRow row;
-                if (!kept.TryGetValue(i, out row))
+                bool isKept = kept.TryGetValue(i, out row);
+                if (!isKept)
                 {
                     if (free.Count != 0)
                     {
@@ -1170,6 +1171,9 @@ namespace ILOG.Controls.Gantt
                         _rowsPresenter.Children.Add(row);
                         row.ApplyTemplate();
                     }
+                }
+                if (!isKept || _rowsInvalid)
+                {
                     row.PrepareRowForDisplay(i);
                 }
                 rows.Add(row);

@@ -147,6 +147,9 @@ namespace ILOG.Controls.Gantt.Tests
             view.SortRows(null, Comparer<object>.Create((x, y) => -string.CompareOrdinal(x.ToString(), y.ToString())), -1);
             Assert.Equal("B,A", Children(view, null));
             Assert.Equal("A12,A11", Children(view, _a1));
+            view.Filter = o => o != a12;
+            _a2.Priority = 5;
+            Assert.Equal("B,A", Children(view, null));
         }
 
         [Fact]
