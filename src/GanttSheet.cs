@@ -179,15 +179,28 @@ namespace ILOG.Controls.Gantt
 		}
 
 		/// <summary>
-		/// The index of the row at y in the sheet, -1 when no row is there.
+		/// The index of the row at y in the sheet, above the sheet too for the rows scrolled out,
+		/// -1 when no row is there.
 		/// </summary>
 		internal int RowFromPosition(double y)
 		{
-			if (_rowController == null || y < 0)
+			if (_rowController == null)
 			{
 				return -1;
 			}
 			double top = 0;
+			if (y < 0)
+			{
+				for (int i = _firstDisplayedRowIndex - 1; i >= 0; i--)
+				{
+					top -= _rowController.GetRowHeight(i);
+					if (y >= top)
+					{
+						return i;
+					}
+				}
+				return -1;
+			}
 			for (int i = _firstDisplayedRowIndex; i < _rowController.RowCount; i++)
 			{
 				top += _rowController.GetRowHeight(i);
@@ -279,6 +292,7 @@ namespace ILOG.Controls.Gantt
 						row = CreateDisplayedRow();
 						row.OwningGanttSheet = this;
 						_rowsPresenter.AddRow(row);
+						row.ApplyTemplate();
 					}
 				}
 				if (!isKept || _rowsInvalid)
@@ -435,7 +449,8 @@ namespace ILOG.Controls.Gantt
 		public event EventHandler TimeLineChanged;
 
 		/// <summary>
-		/// The rows are told first, then the sheet hook runs, then the event is raised.
+		/// The rows are told and laid out first, so that the sheet hook sees the bars at their new
+		/// places, then the event is raised.
 		/// </summary>
 		private void RaiseTimeLineChanged()
 		{
@@ -443,6 +458,7 @@ namespace ILOG.Controls.Gantt
 			{
 				row.OnTimeLineChanged();
 			}
+			UpdateLayout();
 			OnTimeLineChanged();
 			SyncTimeGrid();
 			EventHandler handler = TimeLineChanged;
@@ -595,8 +611,10 @@ namespace ILOG.Controls.Gantt
 			{
 				return;
 			}
+			// The chart may clamp the zoom: the middle of the interval stays in the middle.
+			DateTime middle = startTime + TimeSpan.FromTicks((endTime - startTime).Ticks / 2);
 			ZoomFactor = TimeRectangle.Width * UnitTicks / (endTime.Ticks - startTime.Ticks);
-			FirstVisibleTime = ClampFirstVisibleTime(startTime);
+			FirstVisibleTime = ClampFirstVisibleTime(GetTime(middle, -TimeRectangle.Width / 2));
 		}
 
 		#endregion
@@ -1160,16 +1178,32 @@ namespace ILOG.Controls.Gantt
 		internal void ShowEditingToolTip(GanttBar bar, MouseEventArgs e)
 		{
 			_editingToolTip = bar.BarDefinition.GetEditingToolTip();
-			_editingToolTip.OpenAt(PointToScreen(e.GetPosition(this)));
+			_editingToolTip.OpenAt(ToScreen(e.GetPosition(this)));
 		}
 
+		/// <summary>
+		/// Shows the edited times, showing the tooltip again after a hide while the sheet and the
+		/// definition allow it.
+		/// </summary>
 		internal void UpdateEditingToolTip(object item, BarDefinition barDefinition, DateTime start, DateTime finish)
 		{
+			if (_editingToolTip == null && ShowEditingToolTips && barDefinition.ShowEditingToolTip)
+			{
+				_editingToolTip = barDefinition.GetEditingToolTip();
+			}
 			if (_editingToolTip != null)
 			{
 				_editingToolTip.SetEditingData(item, start, finish);
-				_editingToolTip.OpenAt(PointToScreen(Mouse.GetPosition(this)));
+				_editingToolTip.OpenAt(ToScreen(Mouse.GetPosition(this)));
 			}
+		}
+
+		/// <summary>
+		/// A point of the sheet on the screen, in the device-independent units that a popup reads.
+		/// </summary>
+		private Point ToScreen(Point point)
+		{
+			return PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(PointToScreen(point));
 		}
 
 		/// <summary>
@@ -1218,8 +1252,20 @@ namespace ILOG.Controls.Gantt
 			public void EstablishBinding(BarDefinition barDefinition, object item)
 			{
 				DataContext = item;
-				SetBinding(StartProperty, barDefinition.StartBinding);
-				SetBinding(FinishProperty, barDefinition.FinishBinding);
+				Bind(StartProperty, barDefinition.StartBinding, item);
+				Bind(FinishProperty, barDefinition.FinishBinding, item);
+			}
+
+			/// <summary>
+			/// A read-only end is bound one way, through a copy of the path, converter and culture.
+			/// </summary>
+			private void Bind(DependencyProperty property, Binding binding, object item)
+			{
+				if (binding != null && PropertyUtil.IsBindingReadOnly(binding, item))
+				{
+					binding = new Binding(binding.Path.Path) { Mode = BindingMode.OneWay, Converter = binding.Converter, ConverterCulture = binding.ConverterCulture };
+				}
+				SetBinding(property, binding);
 			}
 
 			/// <summary>
