@@ -23,12 +23,12 @@ namespace ILOG.Controls.Gantt.Example
             };
             Tasks.FirstVisibleTime = monday.AddHours(-8);
 
-            Resources.ItemsSource = new ObservableCollection<Resource>
+            Schedule.ItemsSource = new ObservableCollection<Resource>
             {
                 new Resource("Alice", new Reservation(monday, 8), new Reservation(monday.AddDays(1), 16)),
                 new Resource("Bob", new Reservation(monday.AddDays(2), 24))
             };
-            Resources.FirstVisibleTime = monday.AddHours(-8);
+            Schedule.FirstVisibleTime = monday.AddHours(-8);
         }
     }
 }

@@ -25,7 +25,6 @@ namespace ILOG.Controls.Gantt
         {
             _source = source ?? new object[0];
             _parent = parent;
-            RefreshPolicy = CollectionViewRefreshPolicy.Auto;
             SortDescriptions = new ObservableCollection<SortDescription>();
             SortDescriptions.CollectionChanged += OnDescriptionsChanged;
             GroupDescriptions = new ObservableCollection<GroupDescription>();
@@ -55,26 +54,9 @@ namespace ILOG.Controls.Gantt
         /// </summary>
         public event EventHandler<CollectionViewChangeEventArgs> ViewChanged;
 
-        /// <summary>
-        /// Raised with the <see cref="CollectionViewRefreshPolicy.Custom"/> policy when an item
-        /// property changes, to ask which refresh to run.
-        /// </summary>
-        public event EventHandler<QueryRefreshActionEventArgs> QueryRefreshAction;
-
-        /// <summary>
-        /// Raised when an item is added to an unsorted view, with the index that the source order
-        /// gives it among its siblings; a handler may change the index.
-        /// </summary>
-        public event EventHandler<QueryItemIndexEventArgs> QueryItemIndex;
-
         #endregion
 
         #region Properties
-
-        /// <summary>
-        /// Gets or sets how the view answers a change of an item property.
-        /// </summary>
-        public CollectionViewRefreshPolicy RefreshPolicy { get; set; }
 
         /// <summary>
         /// Gets or sets the rule that rejects an item (and so its descendants) when it returns
@@ -458,7 +440,7 @@ namespace ILOG.Controls.Gantt
                 return;
             }
             List<object> list = ChildrenOf(node);
-            list.Insert(InsertIndex(node, list, item), item);
+            list.Insert(InsertIndex(list, item), item);
             _visible.Clear();
             int index = GetIndexOfChild(node, item);
             if (index >= 0)
@@ -468,28 +450,17 @@ namespace ILOG.Controls.Gantt
         }
 
         /// <summary>
-        /// The sorted position when the view is sorted; else the source order among the siblings,
-        /// which a QueryItemIndex handler may change.
+        /// The sorted position when the view is sorted; else the source order among the siblings.
         /// </summary>
-        private int InsertIndex(object node, List<object> siblings, object item)
+        private int InsertIndex(List<object> siblings, object item)
         {
-            int index;
             Comparison<object> comparison = CompareItems;
             if (comparison != null)
             {
-                index = siblings.FindIndex(o => !IsGroup(o) && comparison(o, item) > 0);
+                int index = siblings.FindIndex(o => !IsGroup(o) && comparison(o, item) > 0);
                 return index < 0 ? siblings.Count : index;
             }
-            index = _source.Cast<object>().TakeWhile(o => !Equals(o, item)).Count(siblings.Contains) + siblings.Count(IsGroup);
-            EventHandler<QueryItemIndexEventArgs> handler = QueryItemIndex;
-            if (handler != null)
-            {
-                _queryItemIndexArgs.Initialize(NodeOrNull(node), item, index);
-                handler(this, _queryItemIndexArgs);
-                index = Math.Max(0, Math.Min(siblings.Count, _queryItemIndexArgs.Index));
-                _queryItemIndexArgs.Clean();
-            }
-            return index;
+            return _source.Cast<object>().TakeWhile(o => !Equals(o, item)).Count(siblings.Contains) + siblings.Count(IsGroup);
         }
 
         private void Remove(object item)
@@ -525,7 +496,7 @@ namespace ILOG.Controls.Gantt
             int oldIndex = GetIndexOfChild(node, item);
             List<object> list = _children[node];
             list.Remove(item);
-            list.Insert(InsertIndex(node, list, item), item);
+            list.Insert(InsertIndex(list, item), item);
             _visible.Clear();
             int index = GetIndexOfChild(node, item);
             if (oldIndex >= 0 && index != oldIndex)
@@ -631,7 +602,7 @@ namespace ILOG.Controls.Gantt
         }
 
         /// <summary>
-        /// A changed parent moves the item; any other change runs the refresh action of the policy.
+        /// A changed parent moves the item; any other change runs the refresh action it calls for.
         /// </summary>
         private void ItemPropertyChanged(object item, string propertyName)
         {
@@ -662,35 +633,21 @@ namespace ILOG.Controls.Gantt
             }
         }
 
+        /// <summary>
+        /// A filter or a grouping rebuilds the view; a change of what the siblings are sorted by
+        /// moves the item.
+        /// </summary>
         private CollectionViewRefreshAction GetRefreshAction(string propertyName)
         {
-            switch (RefreshPolicy)
+            if (_filter != null || IsGrouped)
             {
-                case CollectionViewRefreshPolicy.None:
-                    return CollectionViewRefreshAction.None;
-                case CollectionViewRefreshPolicy.Reset:
-                    return CollectionViewRefreshAction.Reset;
-                case CollectionViewRefreshPolicy.Sort:
-                    return CollectionViewRefreshAction.Sort;
-                case CollectionViewRefreshPolicy.Custom:
-                    QueryRefreshActionEventArgs e = new QueryRefreshActionEventArgs();
-                    EventHandler<QueryRefreshActionEventArgs> handler = QueryRefreshAction;
-                    if (handler != null)
-                    {
-                        handler(this, e);
-                    }
-                    return e.RefreshAction;
-                default:
-                    if (_filter != null || IsGrouped)
-                    {
-                        return CollectionViewRefreshAction.Reset;
-                    }
-                    if (_sort != null || SortDescriptions.Any(d => d.Direction != SortDirection.None && d.PropertyName == propertyName))
-                    {
-                        return CollectionViewRefreshAction.Sort;
-                    }
-                    return CollectionViewRefreshAction.None;
+                return CollectionViewRefreshAction.Reset;
             }
+            if (_sort != null || SortDescriptions.Any(d => d.Direction != SortDirection.None && d.PropertyName == propertyName))
+            {
+                return CollectionViewRefreshAction.Sort;
+            }
+            return CollectionViewRefreshAction.None;
         }
 
         #endregion
@@ -706,7 +663,6 @@ namespace ILOG.Controls.Gantt
         private readonly Dictionary<object, object> _groups = new Dictionary<object, object>();
         private readonly Dictionary<object, List<object>> _visible = new Dictionary<object, List<object>>();
         private readonly List<Tuple<object, IComparer<object>, int>> _rowSorts = new List<Tuple<object, IComparer<object>, int>>();
-        private readonly QueryItemIndexEventArgs _queryItemIndexArgs = new QueryItemIndexEventArgs();
         private Predicate<object> _filter;
         private IComparer<object> _sort;
         private Parent<object> _group;

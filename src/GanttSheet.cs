@@ -354,17 +354,7 @@ namespace ILOG.Controls.Gantt
 					_rowsInvalid = true;
 					break;
 				case RowControllerAction.Resize:
-					GanttSheetRow resized = GetDisplayedRow(e.Row);
-					if (resized != null)
-					{
-						resized.SetNewRowHeight(e.Height);
-					}
 					_rowsInvalid = true;
-					TaskSheet taskSheet = this as TaskSheet;
-					if (taskSheet != null)
-					{
-						taskSheet.OnRowHeightChanged();
-					}
 					break;
 				case RowControllerAction.SelectionChanged:
 				case RowControllerAction.CurrentRow:
@@ -739,15 +729,6 @@ namespace ILOG.Controls.Gantt
 			}
 		}
 
-		protected override void OnMouseLeave(MouseEventArgs e)
-		{
-			base.OnMouseLeave(e);
-			if (!IsMouseCaptured)
-			{
-				SetCustomCursor(null);
-			}
-		}
-
 		#endregion
 
 		#region Bar definitions
@@ -817,15 +798,10 @@ namespace ILOG.Controls.Gantt
 		}
 
 		/// <summary>
-		/// Whether a definition lets links connect changes only the links, which TaskSheet draws;
-		/// the rows redraw their bars.
+		/// Whether a definition lets links connect changes only the links, which TaskSheet draws.
 		/// </summary>
 		internal virtual void OnBarDefinitionCanConnectConstraintsChanged(BarDefinition barDefinition)
 		{
-			foreach (GanttSheetRow row in _displayedRows)
-			{
-				row.OnBarDefinitionLayoutChanged(barDefinition);
-			}
 		}
 
 		public static readonly DependencyProperty GanttBarStyleProperty =

@@ -149,6 +149,7 @@ namespace ILOG.Controls.Gantt.Tests
             Assert.Equal("A12,A11", Children(view, _a1));
             view.Filter = o => o != a12;
             _a2.Priority = 5;
+            Assert.Equal(CollectionViewAction.Reset, _changes.Last().Action);
             Assert.Equal("B,A", Children(view, null));
         }
 
@@ -200,6 +201,9 @@ namespace ILOG.Controls.Gantt.Tests
             Assert.Same(_b, _changes[1].Node);
             Assert.Equal("A1", Children(view, _a));
             Assert.Same(_b, view.GetParent(_a2));
+            _changes.Clear();
+            _a1.Priority = 4;
+            Assert.Empty(_changes);
 
             view.SortDescriptions.Add(new SortDescription { PropertyName = "Priority", Direction = SortDirection.Ascending });
             _changes.Clear();
@@ -227,25 +231,6 @@ namespace ILOG.Controls.Gantt.Tests
         }
 
         [Fact]
-        public void RefreshPolicyDecidesWhatAnItemChangeDoes()
-        {
-            CollectionView view = CreateView();
-            view.SortDescriptions.Add(new SortDescription { PropertyName = "Priority", Direction = SortDirection.Ascending });
-            view.RefreshPolicy = CollectionViewRefreshPolicy.Custom;
-            view.QueryRefreshAction += (sender, e) => e.RefreshAction = CollectionViewRefreshAction.None;
-            _changes.Clear();
-
-            _b.Priority = 5;
-            Assert.Empty(_changes);
-            Assert.Equal("B,A", Children(view, null));
-
-            view.RefreshPolicy = CollectionViewRefreshPolicy.Reset;
-            _b.Priority = 6;
-            Assert.Equal(CollectionViewAction.Reset, _changes.Single().Action);
-            Assert.Equal("A,B", Children(view, null));
-        }
-
-        [Fact]
         public void ChangesInAPropertySessionEndInOneReset()
         {
             Session source = new Session();
@@ -264,22 +249,6 @@ namespace ILOG.Controls.Gantt.Tests
 
             Assert.Equal(CollectionViewAction.Reset, _changes.Single().Action);
             Assert.Equal("B", Children(view, a));
-        }
-
-        [Fact]
-        public void QueryItemIndexPlacesAnAddedItem()
-        {
-            CollectionView view = CreateView();
-            view.QueryItemIndex += (sender, e) =>
-            {
-                Assert.Same(_a, e.Parent);
-                e.Index = 0;
-            };
-
-            Item a3 = Add("A3", _a, 0);
-
-            Assert.Equal("A3,A1,A2", Children(view, _a));
-            Assert.Equal(0, _changes.Last().Index);
         }
     }
 }
