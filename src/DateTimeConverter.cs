@@ -27,8 +27,10 @@ namespace ILOG.Controls.Gantt
         {
             try
             {
-                // A value already of the target type is returned unchanged.
-                if (value != null && value.GetType() == targetType)
+                // A value already of the target type, or of a nullable target's
+                // underlying type (a DatePicker's SelectedDate), is returned unchanged.
+                if (value != null && (value.GetType() == targetType
+                    || value.GetType() == Nullable.GetUnderlyingType(targetType)))
                     return value;
                 
                 ExtendedDateTimeFormatInfo instance = ExtendedDateTimeFormatInfo.GetInstance(culture);
