@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -291,6 +292,66 @@ namespace ILOG.Controls.Gantt
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Returns the last of count rows that shows when rows from first fill height
+        /// (first - 1 when none shows).
+        /// </summary>
+        internal static int GetLastFittingRow(int first, int count, double height, Func<int, double> rowHeight)
+        {
+            int last = first - 1;
+            for (double y = 0; last + 1 < count && y < height; )
+            {
+                last++;
+                y += rowHeight(last);
+            }
+            return last;
+        }
+
+        /// <summary>
+        /// Gives each index from first to last a row, in order, reusing the displayed rows of the table
+        /// and of the sheets. A displayed row already in that range keeps its index and is prepared
+        /// again only when the rows are invalid; the other indexes take freed rows, then created ones,
+        /// and the freed rows left over are removed.
+        /// </summary>
+        internal static List<TRow> UpdateDisplayedRows<TRow>(IEnumerable<TRow> displayedRows, Func<TRow, int> indexOf,
+            int first, int last, bool rowsInvalid, Func<TRow> create, Action<int, TRow> prepare, Action<TRow> remove)
+        {
+            Dictionary<int, TRow> kept = new Dictionary<int, TRow>();
+            Stack<TRow> free = new Stack<TRow>();
+            foreach (TRow row in displayedRows)
+            {
+                int index = indexOf(row);
+                if (index >= first && index <= last)
+                {
+                    kept[index] = row;
+                }
+                else
+                {
+                    free.Push(row);
+                }
+            }
+            List<TRow> rows = new List<TRow>(Math.Max(0, last - first + 1));
+            for (int i = first; i <= last; i++)
+            {
+                TRow row;
+                bool isKept = kept.TryGetValue(i, out row);
+                if (!isKept)
+                {
+                    row = free.Count != 0 ? free.Pop() : create();
+                }
+                if (!isKept || rowsInvalid)
+                {
+                    prepare(i, row);
+                }
+                rows.Add(row);
+            }
+            foreach (TRow row in free)
+            {
+                remove(row);
+            }
+            return rows;
         }
 
         /// <summary>

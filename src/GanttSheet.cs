@@ -252,61 +252,26 @@ namespace ILOG.Controls.Gantt
 			}
 			int count = RowCount;
 			int first = count == 0 ? 0 : Math.Max(0, Math.Min(_rowController.FirstVisibleRow, count - 1));
-			int last = first - 1;
-			double height = TimeRectangle.Height;
-			for (double y = 0; last + 1 < count && y < height; )
-			{
-				last++;
-				y += _rowController.GetRowHeight(last);
-			}
+			int last = ElementUtil.GetLastFittingRow(first, count, TimeRectangle.Height, _rowController.GetRowHeight);
 			if (!_rowsInvalid && first == _firstDisplayedRowIndex && last == _lastDisplayedRowIndex)
 			{
 				return;
 			}
-			List<GanttSheetRow> newRows = new List<GanttSheetRow>(Math.Max(0, last - first + 1));
-			Stack<GanttSheetRow> free = new Stack<GanttSheetRow>();
-			Dictionary<int, GanttSheetRow> kept = new Dictionary<int, GanttSheetRow>();
-			foreach (GanttSheetRow row in _displayedRows)
-			{
-				if (row.Index >= first && row.Index <= last)
+			_displayedRows = ElementUtil.UpdateDisplayedRows(_displayedRows, r => r.Index, first, last, _rowsInvalid,
+				() =>
 				{
-					kept[row.Index] = row;
-				}
-				else
+					GanttSheetRow row = CreateDisplayedRow();
+					row.OwningGanttSheet = this;
+					_rowsPresenter.AddRow(row);
+					row.ApplyTemplate();
+					return row;
+				},
+				PrepareDisplayedRow,
+				row =>
 				{
-					free.Push(row);
-				}
-			}
-			for (int i = first; i <= last; i++)
-			{
-				GanttSheetRow row;
-				bool isKept = kept.TryGetValue(i, out row);
-				if (!isKept)
-				{
-					if (free.Count != 0)
-					{
-						row = free.Pop();
-					}
-					else
-					{
-						row = CreateDisplayedRow();
-						row.OwningGanttSheet = this;
-						_rowsPresenter.AddRow(row);
-						row.ApplyTemplate();
-					}
-				}
-				if (!isKept || _rowsInvalid)
-				{
-					PrepareDisplayedRow(i, row);
-				}
-				newRows.Add(row);
-			}
-			foreach (GanttSheetRow row in free)
-			{
-				row.CleanUpRow();
-				_rowsPresenter.RemoveRow(row);
-			}
-			_displayedRows = newRows;
+					row.CleanUpRow();
+					_rowsPresenter.RemoveRow(row);
+				});
 			_firstDisplayedRowIndex = first;
 			_lastDisplayedRowIndex = last;
 			_rowsInvalid = false;

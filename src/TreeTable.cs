@@ -1128,62 +1128,27 @@ namespace ILOG.Controls.Gantt
                 return;
             }
             int first = Math.Max(0, Math.Min(_firstVisibleRow, _rows.Count - 1));
-            int last = first - 1;
-            double height = RowsAreaHeight;
-            for (double y = 0; last + 1 < _rows.Count && y < height; )
-            {
-                last++;
-                y += GetRowHeight(last);
-            }
+            int last = ElementUtil.GetLastFittingRow(first, _rows.Count, RowsAreaHeight, GetRowHeight);
             if (!_rowsInvalid && first == _firstDisplayedIndex && last == _lastDisplayedIndex)
             {
                 return;
             }
-            Dictionary<int, TreeTableRow> kept = new Dictionary<int, TreeTableRow>();
-            Stack<TreeTableRow> free = new Stack<TreeTableRow>();
-            foreach (TreeTableRow row in _displayedRows)
-            {
-                if (row.Index >= first && row.Index <= last)
+            _displayedRows = ElementUtil.UpdateDisplayedRows(_displayedRows, r => r.Index, first, last, _rowsInvalid,
+                () =>
                 {
-                    kept[row.Index] = row;
-                }
-                else
+                    TreeTableRow row = new TreeTableRow();
+                    row.TreeTable = this;
+                    row.Index = -1;
+                    _rowsPresenter.Children.Add(row);
+                    row.ApplyTemplate();
+                    return row;
+                },
+                (i, row) => row.PrepareRowForDisplay(i),
+                row =>
                 {
-                    free.Push(row);
-                }
-            }
-            List<TreeTableRow> rows = new List<TreeTableRow>();
-            for (int i = first; i <= last; i++)
-            {
-                TreeTableRow row;
-                bool isKept = kept.TryGetValue(i, out row);
-                if (!isKept)
-                {
-                    if (free.Count != 0)
-                    {
-                        row = free.Pop();
-                    }
-                    else
-                    {
-                        row = new TreeTableRow();
-                        row.TreeTable = this;
-                        row.Index = -1;
-                        _rowsPresenter.Children.Add(row);
-                        row.ApplyTemplate();
-                    }
-                }
-                if (!isKept || _rowsInvalid)
-                {
-                    row.PrepareRowForDisplay(i);
-                }
-                rows.Add(row);
-            }
-            foreach (TreeTableRow row in free)
-            {
-                row.DataContext = null;
-                _rowsPresenter.Children.Remove(row);
-            }
-            _displayedRows = rows;
+                    row.DataContext = null;
+                    _rowsPresenter.Children.Remove(row);
+                });
             _firstDisplayedIndex = first;
             _lastDisplayedIndex = last;
             _rowsInvalid = false;
