@@ -151,7 +151,7 @@ namespace ILOG.Controls.Gantt {
     /// </summary>
     private bool EvalEqualsValue(object source, string property, object value) {
       try {
-        PropertyInfo info = source.GetType().GetProperty(property);
+        PropertyInfo info = source.GetType().GetProperty(property ?? String.Empty);
         if (info == null)
           return false;
         object value2 = info.GetValue(source, null);
@@ -205,13 +205,14 @@ namespace ILOG.Controls.Gantt {
     }
 
     /// <summary>
-    /// Re-evaluates only when the changed property is named by a condition; dotted paths are
+    /// Re-evaluates only when the changed property is named by a condition or heads a dotted
+    /// path, whose nested object may then be another; changes inside the nested object are
     /// handled through the nested-object handler instead.
     /// </summary>
     internal void EvaluateConditionsIfNeeded(PropertyChangedEventArgs e) {
       bool found = false;
       foreach (Condition cond in _barDefinition.Conditions) {
-        if (cond.Property == e.PropertyName) {
+        if (cond.Property == e.PropertyName || (cond.Property != null && cond.Property.StartsWith(e.PropertyName + ".", StringComparison.Ordinal))) {
           found = true;
           break;
         }

@@ -430,9 +430,8 @@ namespace ILOG.Controls.Gantt
                     _bar.Opacity = 1.0;
                     break;
             }
-            // Without a bar template the bar is never arranged, while the side texts are still
-            // placed around where it would be.
-            if (_bar != null && BarTemplate != null)
+            // Without a bar template the bar shows its default look, arranged like any other.
+            if (_bar != null)
             {
                 _bar.Arrange(new Rect(startpxUsed, 0.0, barWidth, finalSize.Height));
             }

@@ -631,15 +631,17 @@ namespace ILOG.Controls.Gantt
             {
                 return;
             }
-            // This copies only the path, converter and culture into a new one-way binding whose
-            // source is the given task. The bar definition's binding can then be shared, while
-            // this link reads the dates of its own task.
+            // This copies only the path, converter, its parameter and culture into a new one-way
+            // binding whose source is the given task. The bar definition's binding can then be
+            // shared, while this link reads the dates of its own task.
             var copyStartBinding = new System.Windows.Data.Binding(binding.Path.Path) {
                                                                                         Source = source,
                                                                                         Mode =
                                                                                             BindingMode.OneWay,
                                                                                         Converter =
                                                                                             binding.Converter,
+                                                                                        ConverterParameter =
+                                                                                            binding.ConverterParameter,
                                                                                         ConverterCulture =
                                                                                             binding
                                                                                             .

@@ -188,6 +188,11 @@ namespace ILOG.Controls.Gantt {
             }
 
             public void Remove(object c) {
+                // The rows the link was stored under are unknown, so every node is searched.
+                if (_top != null)
+                    _top.Remove(c);
+                if (_bottom != null)
+                    _bottom.Remove(c);
                 Remove(c, _fromIndex, _toIndex);
             }
 

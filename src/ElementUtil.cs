@@ -203,19 +203,21 @@ namespace ILOG.Controls.Gantt
                 return true;
             }
 
-            Point temp;
+            Point temp = new Point();
 
             if (p1In || p2In) 
             {
-                // One endpoint inside, compute intersection with one edge
-                if (!GetSegmentIntersection(out temp, p1, p2,
-                    new Point(rect.X, rect.Y), new Point(rect.X + rect.Width, rect.Y))
-                    && !GetSegmentIntersection(out temp, p1, p2,
-                    new Point(rect.X + rect.Width, rect.Y), new Point(rect.X + rect.Width, rect.Y + rect.Height))
-                    && !GetSegmentIntersection(out temp, p1, p2,
-                    new Point(rect.X + rect.Width, rect.Y + rect.Height), new Point(rect.X, rect.Y + rect.Height))
-                    && !GetSegmentIntersection(out temp, p1, p2,
-                    new Point(rect.X, rect.Y + rect.Height), new Point(rect.X, rect.Y)))
+                // One endpoint inside, compute intersection with one edge. An edge whose line runs
+                // through the inside endpoint would only give that endpoint back, so it is passed over.
+                Point inside = p1In ? p1 : p2;
+                if (!(inside.Y != rect.Y && GetSegmentIntersection(out temp, p1, p2,
+                    new Point(rect.X, rect.Y), new Point(rect.X + rect.Width, rect.Y)))
+                    && !(inside.X != rect.X + rect.Width && GetSegmentIntersection(out temp, p1, p2,
+                    new Point(rect.X + rect.Width, rect.Y), new Point(rect.X + rect.Width, rect.Y + rect.Height)))
+                    && !(inside.Y != rect.Y + rect.Height && GetSegmentIntersection(out temp, p1, p2,
+                    new Point(rect.X + rect.Width, rect.Y + rect.Height), new Point(rect.X, rect.Y + rect.Height)))
+                    && !(inside.X != rect.X && GetSegmentIntersection(out temp, p1, p2,
+                    new Point(rect.X, rect.Y + rect.Height), new Point(rect.X, rect.Y))))
                 {
                     return false;
                 }

@@ -42,6 +42,9 @@ namespace ILOG.Controls.Gantt {
         /// </summary>
         public override void OnApplyTemplate() {
             base.OnApplyTemplate();
+            if (_sheet != null) {
+                _sheet.CreateConstraint -= _sheet_CreateConstraint;
+            }
             // The cast throws if the template holds an element of another type under this name. If
             // the template omits the part, _sheet is null and UpdateGanttSheet fails on its first
             // use of it.
@@ -76,8 +79,8 @@ namespace ILOG.Controls.Gantt {
         }
 
         /// <summary>
-        /// Each template application attaches another CreateConstraint handler to the sheet it
-        /// finds. If the same sheet were handed back twice, the event would be raised twice.
+        /// Each template application attaches the CreateConstraint handler to the sheet it finds;
+        /// OnApplyTemplate has taken it off the previous sheet.
         /// </summary>
         private void UpdateGanttSheet() {
             // Null means the property was never set, so the sheet keeps its own value. The name

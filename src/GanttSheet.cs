@@ -1198,13 +1198,14 @@ namespace ILOG.Controls.Gantt
 			}
 
 			/// <summary>
-			/// A read-only end is bound one way, through a copy of the path, converter and culture.
+			/// A read-only end is bound one way, through a copy of the path, converter, its parameter
+			/// and culture.
 			/// </summary>
 			private void Bind(DependencyProperty property, Binding binding, object item)
 			{
 				if (binding != null && PropertyUtil.IsBindingReadOnly(binding, item))
 				{
-					binding = new Binding(binding.Path.Path) { Mode = BindingMode.OneWay, Converter = binding.Converter, ConverterCulture = binding.ConverterCulture };
+					binding = new Binding(binding.Path.Path) { Mode = BindingMode.OneWay, Converter = binding.Converter, ConverterParameter = binding.ConverterParameter, ConverterCulture = binding.ConverterCulture };
 				}
 				SetBinding(property, binding);
 			}

@@ -312,10 +312,12 @@ namespace ILOG.Controls.Gantt {
             // This is skipped while the chart itself is pushing values into the panes. Otherwise
             // the echo would overwrite the chart's properties. Each assignment below that changes
             // a value starts a full sync back into both panes through the property-changed
-            // callbacks.
+            // callbacks, so both values are read before the first of them pushes the other back.
             if (!_synchronizingTime) {
-                FirstVisibleTime = _timeScale.FirstVisibleTime;
-                ZoomFactor = _timeScale.ZoomFactor;
+                DateTime firstVisibleTime = _timeScale.FirstVisibleTime;
+                double zoomFactor = _timeScale.ZoomFactor;
+                FirstVisibleTime = firstVisibleTime;
+                ZoomFactor = zoomFactor;
             }
         }
 
@@ -324,10 +326,12 @@ namespace ILOG.Controls.Gantt {
         private void OnGanttSheetTimeLineChanged(object sender, EventArgs e) {
             // This is the mirror of the TimeScale handler. Scrolling or zooming the sheet updates
             // the chart's properties, and they in turn resync the TimeScale. The same guard stops
-            // the echo during a chart-driven sync.
+            // the echo during a chart-driven sync. Both values are read first, as above.
             if (!_synchronizingTime) {
-                FirstVisibleTime = _sheet.FirstVisibleTime;
-                ZoomFactor = _sheet.ZoomFactor;
+                DateTime firstVisibleTime = _sheet.FirstVisibleTime;
+                double zoomFactor = _sheet.ZoomFactor;
+                FirstVisibleTime = firstVisibleTime;
+                ZoomFactor = zoomFactor;
             }
         }
 

@@ -686,16 +686,20 @@ namespace ILOG.Controls.Gantt
 							break;
 						}
 					}
-					// ReassignItem is raised after a move or resize whether or not the edit was
-					// cancelled, and CopyItem is always false here.
-					OnReassignItem(_editedItem, _toResource, copy: false);
+					// ReassignItem is raised after a move that picked a destination row, whether or
+					// not the edit was cancelled, and CopyItem is always false here.
+					if (_toResource != null)
+					{
+						OnReassignItem(_editedItem, _toResource, copy: false);
+					}
 				}
 				SetCustomCursor(null);
 			}
-			// The edited item, definition and binding source are cleared in every branch, so the
-			// next press starts fresh.
+			// The edited item, definition, destination and binding source are cleared in every
+			// branch, so the next press starts fresh.
 			_editedItem = null;
 			_barDefinition = null;
+			_toResource = null;
 			_interObject.DataContext = null;
 		}
 

@@ -49,9 +49,11 @@ namespace ILOG.Controls.Gantt
 		internal override void OnTimeLineChanged()
 		{
 			base.OnTimeLineChanged();
-			// Needs OnApplyTemplate to have run first, because this call does not check the
-			// presenter for null.
-			_presenter.OnTimeLineChanged();
+			// Before OnApplyTemplate there is no presenter; the new one lays out at the current time line.
+			if (_presenter != null)
+			{
+				_presenter.OnTimeLineChanged();
+			}
 		}
 
 		public IEnumerable TimeItems

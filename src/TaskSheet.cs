@@ -249,11 +249,8 @@ namespace ILOG.Controls.Gantt
 					this.UpdateDisplayedLinks(true);
 					break;
 				case NotifyCollectionChangedAction.Replace:
-					foreach (Object constraint in e.NewItems)
-					{
-						this._constraintsCache.Add(constraint);
-						AddPropertyChangeListenerIfNeeded(constraint);
-					}
+					// The old item goes as on Remove and the new one comes as on Add, so an item
+					// replaced by itself keeps its link and listener.
 					foreach (Object constraint in e.OldItems)
 					{
 						this._constraintsCache.Remove(constraint);
@@ -263,6 +260,12 @@ namespace ILOG.Controls.Gantt
 					if (this._constraintSourceWrapper != null)
 					{
 						this._constraintSourceWrapper.HandleCollectionChanged(e);
+					}
+
+					foreach (Object constraint in e.NewItems)
+					{
+						this._constraintsCache.Add(constraint);
+						AddPropertyChangeListenerIfNeeded(constraint);
 					}
 					
 					this.UpdateDisplayedLinks(true);
@@ -407,7 +410,7 @@ namespace ILOG.Controls.Gantt
 		}
 
 		public static readonly DependencyProperty CanCreateConstraintProperty =
-				DependencyProperty.Register("CanCreateConstraint", typeof(Boolean), typeof(GanttSheet),
+				DependencyProperty.Register("CanCreateConstraint", typeof(Boolean), typeof(TaskSheet),
 						new PropertyMetadata(true /*default*/));
 
 		public event EventHandler<CreateConstraintEventArgs> CreateConstraint;

@@ -281,8 +281,13 @@ namespace ILOG.Controls.Gantt
 					startBinding.Source = null;
 					startBinding.Mode = BindingMode.OneWay;
 					startBinding.Converter = def.StartBinding.Converter;
+					startBinding.ConverterParameter = def.StartBinding.ConverterParameter;
 					startBinding.ConverterCulture = def.StartBinding.ConverterCulture;
 					SetBinding(StartProperty, startBinding);
+				}
+				else
+				{
+					ClearValue(StartProperty);
 				}
 
 				if (def.FinishBinding != null)
@@ -291,8 +296,13 @@ namespace ILOG.Controls.Gantt
 					finishBinding.Source = null;
 					finishBinding.Mode = BindingMode.OneWay;
 					finishBinding.Converter = def.FinishBinding.Converter;
+					finishBinding.ConverterParameter = def.FinishBinding.ConverterParameter;
 					finishBinding.ConverterCulture = def.FinishBinding.ConverterCulture;
 					SetBinding(EndProperty, finishBinding);
+				}
+				else
+				{
+					ClearValue(EndProperty);
 				}
 				_fireEvents = true;
 			}
