@@ -160,11 +160,10 @@ namespace ILOG.Controls.Gantt
                 
                 if(_type == null)
                 {
-                    // The property is looked up once per element type and cached; First throws if
-                    // the type has no public property with this exact name, so a SortProperty that
-                    // does not match makes sorting fail rather than fall back to the element
-                    // itself.
-                    _pd = x.GetType().GetProperties().First(p => p.Name == _mappingName);
+                    // The property is looked up once per element type and cached; when the type has
+                    // no public property with this exact name, the elements themselves are
+                    // compared.
+                    _pd = x.GetType().GetProperties().FirstOrDefault(p => p.Name == _mappingName);
                     _type = x.GetType();
                 }
 

@@ -27,8 +27,8 @@ namespace ILOG.Controls.Gantt {
 			} else {
 				string[] paths = propertyPath.Split('.');
 				// Reads every segment but the last. For example, "A.B.C" reads A, then B, and
-				// tests C for a setter. A segment that is missing, unreadable or throws makes the
-				// path read-only.
+				// tests C for a setter. A segment that is missing, unreadable, null or throws makes
+				// the path read-only.
 				for (int i = 0; i < paths.Length - 1; i++) {
 					PropertyInfo prop = obj.GetType().GetProperty(paths[i], BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public);
 					if (prop == null || !prop.CanRead)
@@ -41,6 +41,8 @@ namespace ILOG.Controls.Gantt {
 						else
 							return true;
 					}
+					if (obj == null)
+						return true;
 				}
 
 				return IsPropertyReadOnly(paths[paths.Length - 1], obj);

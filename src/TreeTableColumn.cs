@@ -342,11 +342,7 @@ namespace ILOG.Controls.Gantt {
 			if (!SupportsSorting) {
 				throw new NotSupportedException("This column doesn't support sorting");
 			}
-			// Sorting is refused while the column already shows a direction. Sort never sets
-			// SortDirection, and a direction of None does nothing.
-			if (SortDirection != SortDirection.None) {
-				throw new NotSupportedException("This column already has a sort direction.");
-			}
+			// Sort never sets SortDirection, and a direction of None does nothing.
 			if (Table != null && direction != SortDirection.None) {
 				IComparer<object> c = GetSortComparer(direction);
 				if (c != null)

@@ -156,9 +156,12 @@ namespace ILOG.Controls.Gantt
                         newCol.SetDisplayIndex(oldCol.DisplayIndex);
                         oldCol.Table = null;
                         newCol.Table = this.Table;
+                        this.SortedColumns.Remove(oldCol);
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
+                    // A reset comes from Clear, so no column is left to be sorted by.
+                    this.SortedColumns.Clear();
                     for (int i = 0; i < this.Count; i++)
                     {
                         TreeTableColumn c = this[i];

@@ -498,10 +498,9 @@ namespace ILOG.Controls.Gantt
         /// </summary>
         internal void EnsureGridLine()
         {
-            if (this.TreeTable != null)
+            // The grid line part is optional, like every part of the row template.
+            if (this.TreeTable != null && this.GridLine != null)
             {
-                // Assumes the template has the grid line part, since GridLine is not checked for
-                // null here.
                 this.GridLine.Fill = this.TreeTable.HorizontalGridLinesBrush;
                 TreeTableGridLinesVisibility vis = this.TreeTable.GridLinesVisibility;
                 this.GridLine.Visibility = vis == TreeTableGridLinesVisibility.All ||

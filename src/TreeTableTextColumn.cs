@@ -63,8 +63,9 @@ namespace ILOG.Controls.Gantt {
 
 		/// <summary>
 		/// Returns the text to restore on cancel. F2 puts the caret at the end. Any other key
-		/// replaces the text with the key's name, so Key.A gives "A". A non-key trigger selects all
-		/// the text.
+		/// replaces the text with the key's character, or else its name, so Key.A gives "A" and
+		/// Key.NumPad1 gives "1", and puts the caret after it. A non-key trigger selects all the
+		/// text.
 		/// </summary>
 		protected internal override object PrepareCellForEdit(FrameworkElement editingElement, RoutedEventArgs editingEventArgs) {
 			TextBox box = editingElement as TextBox;
@@ -79,7 +80,11 @@ namespace ILOG.Controls.Gantt {
 				if (keyArgs.Key == Key.F2) {
 					box.Select(length, length);
 				} else {
-					box.Text = keyArgs.Key.ToString();
+					Key key = keyArgs.Key;
+					box.Text = key >= Key.D0 && key <= Key.D9 ? ((char)('0' + (key - Key.D0))).ToString()
+						: key >= Key.NumPad0 && key <= Key.NumPad9 ? ((char)('0' + (key - Key.NumPad0))).ToString()
+						: key == Key.Space ? " " : key.ToString();
+					box.Select(box.Text.Length, 0);
 				}
 			} else {
 				box.Select(0, length);

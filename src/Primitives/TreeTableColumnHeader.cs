@@ -502,8 +502,8 @@ namespace ILOG.Controls.Gantt.Primitives
 
         #region Sorting
         /// <summary>
-        /// The cycle goes None, then Descending, then None. Ascending only goes back to Ascending.
-        /// From None the result is never Ascending.
+        /// The cycle goes None, then Descending, then None. Ascending, set from code, goes to
+        /// Descending. The result is never Ascending.
         /// </summary>
         private static SortDirection GetNextSortDirection(SortDirection direction)
         {
@@ -512,7 +512,7 @@ namespace ILOG.Controls.Gantt.Primitives
             else if (direction == ILOG.Controls.Gantt.SortDirection.Descending)
                 direction = ILOG.Controls.Gantt.SortDirection.None;
             else
-                direction = ILOG.Controls.Gantt.SortDirection.Ascending;
+                direction = ILOG.Controls.Gantt.SortDirection.Descending;
             return direction;
         }
         #endregion Sorting

@@ -72,8 +72,8 @@ namespace ILOG.Controls.Gantt.Primitives
                 if (column != null)
                 {
                     column.Arrange(new Rect(x, 0 , column.OwningColumn.Width, finalSize.Height));
+                    x += column.OwningColumn.Width;
                 }
-                x += column.OwningColumn.Width;
             }
             return new Size(x, this.Table.ColumnHeaderHeight);
         }
@@ -102,8 +102,8 @@ namespace ILOG.Controls.Gantt.Primitives
                     // Each header is measured at its column width and the table's header height,
                     // whatever availableSize is.
                     column.Measure(new Size(column.OwningColumn.Width, this.Table.ColumnHeaderHeight));
+                    x += column.OwningColumn.Width;
                 }
-                x += column.OwningColumn.Width;
             }
             return new Size(x, this.Table.ColumnHeaderHeight);
         }
