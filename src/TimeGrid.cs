@@ -221,9 +221,9 @@ namespace ILOG.Controls.Gantt {
 		}
 		private static void OnTimeUnitChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
 			TimeGrid grid = (TimeGrid)o;
-			// Switching to None waits for UnitDuration, whose change triggers a redraw only while
-			// the unit is None.
-			if (grid.TimeUnit != TimeUnit.None) {
+			// Switching to None with no UnitDuration yet waits for it, whose change triggers a
+			// redraw only while the unit is None.
+			if (grid.TimeUnit != TimeUnit.None || grid.UnitDuration != TimeSpan.Zero) {
 				grid.InvalidateGridLayout();
 			}
 		}
@@ -483,7 +483,8 @@ namespace ILOG.Controls.Gantt {
 									// Update visible layout of the overlay.
 									rect.Width = x2 - x1;
 									rect.Height = size.Height;
-									// The left edge is kept only in Tag; no position is set here.
+									// The left edge is kept only in Tag, where TimeGridPresenter
+									// reads it when it arranges.
 									rect.Tag = x1;
 								}
 							}
@@ -516,6 +517,8 @@ namespace ILOG.Controls.Gantt {
 				_presenter.Children.Remove(rect);
 			}
 			_nonWorkingRectangles = nonWorkingRectangles;
+			// A reused rectangle may move without changing size, so the presenter places them again.
+			_presenter.InvalidateArrange();
 		}
 	}
 }

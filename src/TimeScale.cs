@@ -336,13 +336,9 @@ namespace ILOG.Controls.Gantt
                 // The midpoint is computed in ticks so that the addition stays within the DateTime
                 // range.
                 DateTime validatedTime = startTime + TimeSpan.FromTicks((endTime - startTime).Ticks / 2);
-                double oldZoomFactor = ZoomFactor;
-                // ZoomFactor is switched to the clamped value for a moment because GetTime reads
-                // the current zoom, and then it is restored. Restoring it here keeps the real
-                // change to the branches below, so that each change raises its own callback.
-                ZoomFactor = zoomFactor;
-                startTime = GetTime(validatedTime, -width / 2);
-                ZoomFactor = oldZoomFactor;
+                // GetTime reads the current zoom, so the half width is scaled to the clamped zoom.
+                // The real change is left to the branches below, so that each raises its callback.
+                startTime = GetTime(validatedTime, -width / 2 * ZoomFactor / zoomFactor);
             }
             // Only the properties that actually change are set, because each setter fires
             // OnTimeLineChanged and may invalidate the row units.

@@ -310,7 +310,7 @@ namespace ILOG.Controls.Gantt {
 				time = TrimTimeUnit(_referenceDate, time, unitDuration, steps);
 			}
 			else {
-				time = TrimTimeUnit(CultureInfo.CurrentUICulture.DateTimeFormat, _referenceDate, time, unit, steps);
+				time = TrimTimeUnit(CultureInfo.CurrentCulture.DateTimeFormat, _referenceDate, time, unit, steps);
 			}
 			return time;
 		}
@@ -325,7 +325,7 @@ namespace ILOG.Controls.Gantt {
 				time = AddTimeUnit(timeBegin, unitDuration, steps);
 			}
 			else {
-				DateTime timeBegin = TrimTimeUnit(CultureInfo.CurrentUICulture.DateTimeFormat, _referenceDate, time, unit, steps);
+				DateTime timeBegin = TrimTimeUnit(CultureInfo.CurrentCulture.DateTimeFormat, _referenceDate, time, unit, steps);
 				time = AddTimeUnit(timeBegin, unit, steps);
 			}
 			return time;

@@ -80,41 +80,45 @@ namespace ILOG.Controls.Gantt {
       if (null == culture) {
         culture = System.Globalization.CultureInfo.CurrentUICulture;
       }
-      // The cache dictionaries themselves are not locked.
-      IDictionary cultureEntry = _cultureCache.ContainsKey(culture) ? _cultureCache[culture] : null;
-      if (cultureEntry == null) {
-        cultureEntry = new Dictionary<String, Object>();
-        _cultureCache[culture] = cultureEntry;
-      }
-      object value = cultureEntry.Contains(name) ? cultureEntry[name] : null;
-      if (value == null) {
-        value = _resources.GetObject(name, culture);
-        if (null != value) {
-          cultureEntry[name] = value;
+      // The cache is shared by every thread, so it is read and filled under a lock.
+      lock (_cultureCache) {
+        IDictionary cultureEntry = _cultureCache.ContainsKey(culture) ? _cultureCache[culture] : null;
+        if (cultureEntry == null) {
+          cultureEntry = new Dictionary<String, Object>();
+          _cultureCache[culture] = cultureEntry;
         }
+        object value = cultureEntry.Contains(name) ? cultureEntry[name] : null;
+        if (value == null) {
+          value = _resources.GetObject(name, culture);
+          if (null != value) {
+            cultureEntry[name] = value;
+          }
+        }
+        return value;
       }
-      return value;
     }
 
     private string GetStringInCache(string name, System.Globalization.CultureInfo culture) {
       if (null == culture) {
         culture = System.Globalization.CultureInfo.CurrentUICulture;
       }
-      IDictionary cultureEntry = _cultureCache.ContainsKey(culture) ? _cultureCache[culture] : null;
-      if (cultureEntry == null) {
-        cultureEntry = new Dictionary<String, Object>();
-        _cultureCache[culture] = cultureEntry;
-      }
-      object value = cultureEntry.Contains(name) ? cultureEntry[name] : null;
-      if (value == null) {
-        value = _resources.GetString(name, culture);
-        if (null != value) {
-          cultureEntry[name] = value;
+      lock (_cultureCache) {
+        IDictionary cultureEntry = _cultureCache.ContainsKey(culture) ? _cultureCache[culture] : null;
+        if (cultureEntry == null) {
+          cultureEntry = new Dictionary<String, Object>();
+          _cultureCache[culture] = cultureEntry;
         }
+        object value = cultureEntry.Contains(name) ? cultureEntry[name] : null;
+        if (value == null) {
+          value = _resources.GetString(name, culture);
+          if (null != value) {
+            cultureEntry[name] = value;
+          }
+        }
+        // Throws if a cached entry under the same name was stored by GetObjectInCache and is not a
+        // string.
+        return (String)value;
       }
-      // Throws if a cached entry under the same name was stored by GetObjectInCache and is not a
-      // string.
-      return (String)value;
     }
 
     #region Public methods

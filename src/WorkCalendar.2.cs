@@ -828,8 +828,8 @@ namespace ILOG.Controls.Gantt
 
         public override object Clone()
         {
-            // Shares the slot list with the source period, unlike the base Clone.
-            Period res = (Period)MemberwiseClone();
+            // The base Clone gives the copy its own slot list.
+            Period res = (Period)base.Clone();
             return res;
         }
 

@@ -108,6 +108,13 @@ namespace ILOG.Controls.Gantt
 			{
 				WorkingDay wd = cal._workingDays[i];
 				this._workingDays[i] = wd != null ? (WorkingDay)wd.Clone() : null;
+				// A base calendar needs all seven days, so a day that cal inherits takes the
+				// default pattern, as when a calendar stops having a base.
+				if (this._workingDays[i] == null && this._baseCalendar == null)
+				{
+					this._workingDays[i] = WorkCalendar.CreateDefaultWorkingDay(this, (DayOfWeek)i);
+					this._workingDays[i].Standard = true;
+				}
 			}
 			this.Periods.Clear();
 			foreach (Period period in cal.Periods)
@@ -935,10 +942,11 @@ namespace ILOG.Controls.Gantt
 				{
 					Period wp = this._periods[i];
 					DateTime d = time.Date;
-					// In the backward scan, a period starting after the date lies in the future.
-					// With no working weekday, nothing earlier can count.
+					// In the backward scan, a period starting after the date lies in the future,
+					// and one starting on it with no slot before the time leaves the earlier
+					// periods to decide.
 					if (d < wp.StartDate)
-						return false;
+						continue;
 					if (wp.IsWorking)
 					{
 						if (d > wp.StartDate)
@@ -951,7 +959,7 @@ namespace ILOG.Controls.Gantt
 							if (ms >= wt.StartTime.Ticks)
 								return true;
 						}
-						return false;
+						continue;
 					}
 				}
 			}
@@ -1430,12 +1438,12 @@ namespace ILOG.Controls.Gantt
 				CalendarPeriod wp = GetCalendarPeriod(date.Date);
 				// In a derived calendar, a date counts as modified only when it lies in its own
 				// non-inherited Period.
-				return !(wp is Period) || wp.Standard;
+				return wp is Period && !wp.Standard;
 			}
 			else
 			{
 				CalendarPeriod wp = GetCalendarPeriod(date.Date);
-				return !(wp is Period);
+				return wp is Period;
 			}
 		}
 
@@ -1626,12 +1634,15 @@ namespace ILOG.Controls.Gantt
 				Periods.Clear();
 				// The base calendar's exceptions are copied first as Standard periods. This
 				// calendar's own periods are then applied over them, so local exceptions win where
-				// they overlap.
-				foreach (Period p in _baseCalendar.Periods)
+				// they overlap. Without a base, inherited periods are just dropped.
+				if (_baseCalendar != null)
 				{
-					Period wp = (Period)p.Clone();
-					wp.Standard = true;
-					Periods.Add(wp);
+					foreach (Period p in _baseCalendar.Periods)
+					{
+						Period wp = (Period)p.Clone();
+						wp.Standard = true;
+						Periods.Add(wp);
+					}
 				}
 				foreach (Period p in weekDays)
 				{

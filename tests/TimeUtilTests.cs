@@ -31,6 +31,28 @@ namespace ILOG.Controls.Gantt.Tests
         }
 
         [Fact]
+        public void GridWeeksStartOnTheRegionalFirstWeekday()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo uiCulture = CultureInfo.CurrentUICulture;
+            CultureInfo regional = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            regional.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Monday;
+            try
+            {
+                CultureInfo.CurrentCulture = regional;
+                CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+                DateTime wednesday = new DateTime(2026, 12, 16);
+                Assert.Equal(new DateTime(2026, 12, 14), TimeUtil.GetPreviousTime(wednesday, TimeUnit.Week, TimeSpan.Zero, 1));
+                Assert.Equal(new DateTime(2026, 12, 21), TimeUtil.GetNextTime(wednesday, TimeUnit.Week, TimeSpan.Zero, 1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.CurrentUICulture = uiCulture;
+            }
+        }
+
+        [Fact]
         public void GetTimeUnitPicksTheLargestFittingUnit()
         {
             Assert.Equal(TimeUnit.Hour, TimeUtil.GetTimeUnit(TimeSpan.FromHours(2.5)));

@@ -42,8 +42,35 @@ namespace ILOG.Controls.Gantt.Tests
 
             Assert.False(cal.IsWorkingDay(Monday));
             Assert.True(cal.IsWorkingDay(Monday.AddDays(7)));
+            Assert.True(cal.IsModifiedPeriod(Monday));
+            Assert.False(cal.IsModifiedPeriod(Monday.AddDays(7)));
             Assert.True(WorkCalendar.Standard.IsWorkingDay(Monday));
             Assert.Equal(Monday.AddDays(1).AddHours(8), cal.NextWorkingTime(Monday.AddHours(9)));
+        }
+
+        [Fact]
+        public void WithoutWorkingWeekdaysPreviousWorkingTimeReachesAnEarlierPeriod()
+        {
+            WorkCalendar cal = new WorkCalendar("Periods only", null);
+            for (int i = 0; i < 7; ++i)
+                cal.SetNonWorking((DayOfWeek)i);
+            cal.SetWorkingTimes(Monday, Monday, null);
+            cal.SetWorkingTimes(Monday.AddDays(7), Monday.AddDays(7), null);
+
+            Assert.Equal(Monday.AddHours(17), cal.PreviousWorkingTime(Monday.AddDays(3)));
+            Assert.Equal(Monday.AddHours(17), cal.PreviousWorkingTime(Monday.AddDays(7).AddHours(7)));
+        }
+
+        [Fact]
+        public void ABaseCalendarCopiesADerivedOneOverTheDefaultWeek()
+        {
+            WorkCalendar derived = new WorkCalendar("Team", WorkCalendar.Standard);
+            derived.SetNonWorking(Monday, Monday);
+            WorkCalendar copy = new WorkCalendar("Copy", null);
+            copy.CopyFrom(derived);
+
+            Assert.False(copy.IsWorkingDay(Monday));
+            Assert.Equal(Monday.AddDays(1).AddHours(8), copy.NextWorkingTime(Monday.AddHours(9)));
         }
 
         [Fact]
