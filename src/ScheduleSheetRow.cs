@@ -49,7 +49,8 @@ namespace ILOG.Controls.Gantt
 		internal override void OnTimeLineChanged()
 		{
 			base.OnTimeLineChanged();
-			// Before OnApplyTemplate there is no presenter; the new one lays out at the current time line.
+			// Before OnApplyTemplate there is no presenter; the new one lays out at the current
+			// time line.
 			if (_presenter != null)
 			{
 				_presenter.OnTimeLineChanged();
