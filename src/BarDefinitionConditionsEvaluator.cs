@@ -161,11 +161,11 @@ namespace ILOG.Controls.Gantt {
           return false;
         object value1 = value;
         // String values from markup are converted to the property's type using the invariant
-        // culture, so "1.5" compares equal to a double 1.5; if conversion fails the string is
-        // compared as is.
+        // culture, so "1.5" compares equal to a double 1.5, and an enum's name to that enum value;
+        // if conversion fails the string is compared as is.
         if ((value1 is string) && !(value2 is string)) {
           try {
-            value1 = Convert.ChangeType(value1, value2.GetType(), CultureInfo.InvariantCulture);
+            value1 = value2 is Enum ? Enum.Parse(value2.GetType(), (string)value1) : Convert.ChangeType(value1, value2.GetType(), CultureInfo.InvariantCulture);
           } catch (Exception ex) {
             if (Error.IsCriticalException(ex))
               throw;
