@@ -1081,7 +1081,7 @@ namespace ILOG.Controls.Gantt
 		/// <summary>
 		/// Returns the interval last given to SetBarGhostTimeInterval.
 		/// </summary>
-		internal void GetShostTimeInterval(out DateTime start, out DateTime finish)
+		internal void GetGhostTimeInterval(out DateTime start, out DateTime finish)
 		{
 			start = _ghostStart;
 			finish = _ghostFinish;

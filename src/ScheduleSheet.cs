@@ -43,12 +43,12 @@ namespace ILOG.Controls.Gantt
 				{
 					return;
 				}
-				if (_pool.Count < 500)
+				if (_pool.Count < MAXPOOLSIZE)
 				{
 					_pool.AddRange(presenters);
-					if (_pool.Count > 500)
+					if (_pool.Count > MAXPOOLSIZE)
 					{
-						_pool.RemoveRange(0, _pool.Count - 500);
+						_pool.RemoveRange(0, _pool.Count - MAXPOOLSIZE);
 					}
 				}
 			}
@@ -259,7 +259,7 @@ namespace ILOG.Controls.Gantt
 
 		private bool InInteraction()
 		{
-			return GetFlag(64) || GetFlag(6) || GetFlag(1) || GetFlag(2);
+			return GetFlag(FlagInteractionStart) || GetFlag(FlagCopyingItem) || GetFlag(FlagMovingBar) || GetFlag(FlagReaffectingItem);
 		}
 
 		internal override void HandleBarMouseLeave(GanttBar bar, MouseEventArgs e)
@@ -278,7 +278,7 @@ namespace ILOG.Controls.Gantt
 				Point position = e.GetPosition(bar);
 				// A pointer within 5 px of the bar's right edge counts as the end zone. For a 100
 				// px bar, this is x greater than 95.
-				bool onEnd = bar.ActualWidth - position.X < 5.0;
+				bool onEnd = bar.ActualWidth - position.X < ResizingBarAreaSize;
 				BarInteractionMode interactionMode = bar.BarDefinition.GetInteractionMode(onEnd, bar.DataContext);
 				SetCustomCursor(bar.BarDefinition.GetEditingCursor(interactionMode));
 			}
@@ -323,7 +323,7 @@ namespace ILOG.Controls.Gantt
 				{
 					SetCustomCursor(ReassignItemCursor);
 				}
-				SetFlag(64, value: true);
+				SetFlag(FlagInteractionStart, value: true);
 				_editedItem = bar.DataContext;
 				_barDefinition = bar.BarDefinition;
 				_interObject.EstablishBinding(_barDefinition, _editedItem);
@@ -343,7 +343,7 @@ namespace ILOG.Controls.Gantt
 			{
 				object dataContext = bar.DataContext;
 				RowController.CurrentRow = bar.OwningBarPresenter.OwningGanttSheetRow.Index;
-				bool onEnd = bar.ActualWidth - _clickPoint.X < 5.0;
+				bool onEnd = bar.ActualWidth - _clickPoint.X < ResizingBarAreaSize;
 				_interactionMode = bar.BarDefinition.GetInteractionMode(onEnd, dataContext);
 				if (IsGanttBarEditable(dataContext) && _interactionMode != BarInteractionMode.None)
 				{
@@ -356,7 +356,7 @@ namespace ILOG.Controls.Gantt
 					e.Handled = true;
 					bar.GoToNormalState();
 					CaptureMouse();
-					SetFlag(64, value: true);
+					SetFlag(FlagInteractionStart, value: true);
 					if (ShowEditingToolTips && _barDefinition.ShowEditingToolTip)
 					{
 						ShowEditingToolTip(bar, e);
@@ -377,56 +377,56 @@ namespace ILOG.Controls.Gantt
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			Point position = e.GetPosition(this);
-			if (GetFlag(64))
+			if (GetFlag(FlagInteractionStart))
 			{
 				EnsureVisible(GetTime(position.X));
-				double num = Math.Abs(position.X - _clickPointGanttSheet.X);
-				double num2 = Math.Abs(position.Y - _clickPointGanttSheet.Y);
+				double distanceX = Math.Abs(position.X - _clickPointGanttSheet.X);
+				double distanceY = Math.Abs(position.Y - _clickPointGanttSheet.Y);
 				Size dragSize = GanttSheet.DragSize;
 				// Nothing changes until the pointer moves beyond DragSize on either axis. The
 				// modifier keys are read again here, at drag start.
-				if (num > dragSize.Width || num2 > dragSize.Height)
+				if (distanceX > dragSize.Width || distanceY > dragSize.Height)
 				{
 					if (_editedItem != null)
 					{
-						bool flag = IsGanttBarEditable(_editedItem) && _interactionMode != BarInteractionMode.None;
+						bool editable = IsGanttBarEditable(_editedItem) && _interactionMode != BarInteractionMode.None;
 						bool ctrlKey;
 						bool shiftKey;
 						ElementUtil.GetMetaKeyState(out ctrlKey, out shiftKey);
-						SetFlag(64, value: false);
+						SetFlag(FlagInteractionStart, value: false);
 						if ((ctrlKey && CanCopyItem) || (shiftKey && CanReassignItem))
 						{
 							if (ctrlKey)
 							{
 								SetCustomCursor(CopyItemCursor);
-								SetFlag(6, value: true);
+								SetFlag(FlagCopyingItem, value: true);
 							}
 							else
 							{
-								SetFlag(2, value: true);
+								SetFlag(FlagReaffectingItem, value: true);
 								SetCustomCursor(ReassignItemCursor);
 							}
 							HideEditingToolTip(_barDefinition);
 						}
-						else if (flag)
+						else if (editable)
 						{
-							SetFlag(1, value: true);
+							SetFlag(FlagMovingBar, value: true);
 							// WithKeyboardOnly decides now that reassignment needs Shift. Free
 							// decides now that it is always allowed. Automatic leaves the choice
 							// to the movement thresholds below.
 							switch (ReassignItemMode)
 							{
 							case ReassignmentMode.WithKeyboardOnly:
-								SetFlag(128, value: true);
-								SetFlag(256, value: false);
+								SetFlag(FlagMovingBarStarted, value: true);
+								SetFlag(FlagReassigningItemAllowed, value: false);
 								break;
 							case ReassignmentMode.Automatic:
-								SetFlag(128, value: false);
-								SetFlag(256, value: false);
+								SetFlag(FlagMovingBarStarted, value: false);
+								SetFlag(FlagReassigningItemAllowed, value: false);
 								break;
 							case ReassignmentMode.Free:
-								SetFlag(128, value: true);
-								SetFlag(256, value: true);
+								SetFlag(FlagMovingBarStarted, value: true);
+								SetFlag(FlagReassigningItemAllowed, value: true);
 								break;
 							}
 							SetBarGhostTimeInterval(_barDefinition, _interObject.Start, _interObject.Finish);
@@ -434,82 +434,82 @@ namespace ILOG.Controls.Gantt
 					}
 					else
 					{
-						SetFlag(64, value: false);
+						SetFlag(FlagInteractionStart, value: false);
 					}
 				}
 			}
-			else if (GetFlag(2))
+			else if (GetFlag(FlagReaffectingItem))
 			{
 				double y = position.Y;
-				int num3 = RowFromPosition(y);
-				if (num3 != -1)
+				int rowIndex = RowFromPosition(y);
+				if (rowIndex != -1)
 				{
-					object valueAt = RowController.GetValueAt(num3);
-					if (valueAt != null)
+					object resource = RowController.GetValueAt(rowIndex);
+					if (resource != null)
 					{
-						bool flag2 = GetFlag(6);
+						bool copying = GetFlag(FlagCopyingItem);
 						// For a copy, the destination changes only when CanDropReservation accepts
 						// the row under the pointer.
-						bool flag3 = _toResource != valueAt && (!flag2 || CanDropReservation(_editedItem, valueAt));
-						if (flag3)
+						bool destinationChanged = _toResource != resource && (!copying || CanDropReservation(_editedItem, resource));
+						if (destinationChanged)
 						{
-							_toResource = valueAt;
+							_toResource = resource;
 						}
-						EnsureRowVisible(num3);
-						double num4 = GetRowPosition(num3);
+						EnsureRowVisible(rowIndex);
+						double rowPosition = GetRowPosition(rowIndex);
 						// The ghost keeps the vertical offset of the original click inside the bar
 						// and is clamped to stay within the row. When the ghost is taller than the
 						// row, it stays at the row top.
-						double num5 = y - _clickPoint.Y;
-						if (num5 < num4)
+						double ghostTop = y - _clickPoint.Y;
+						if (ghostTop < rowPosition)
 						{
-							num5 = num4;
+							ghostTop = rowPosition;
 						}
-						if (num5 + GetBarGhostSize.Height > num4 + GetRowHeight(num3))
+						if (ghostTop + GetBarGhostSize.Height > rowPosition + GetRowHeight(rowIndex))
 						{
-							double num6 = num4 + GetRowHeight(num3) - GetBarGhostSize.Height;
-							if (num6 > num4)
+							double lowestTop = rowPosition + GetRowHeight(rowIndex) - GetBarGhostSize.Height;
+							if (lowestTop > rowPosition)
 							{
-								num5 = num6;
+								ghostTop = lowestTop;
 							}
 						}
-						SetBarGhostTop(num5);
+						SetBarGhostTop(ghostTop);
 					}
 					else
 					{
-						EnsureRowVisible(num3);
+						EnsureRowVisible(rowIndex);
 					}
 				}
 			}
-			else if (GetFlag(1))
+			else if (GetFlag(FlagMovingBar))
 			{
 				// Reassignment follows the decided flag once it is set, and is always off when
 				// CanReassignItem is false.
-				bool flag4 = true;
-				if (GetFlag(128))
+				bool canReassign = true;
+				if (GetFlag(FlagMovingBarStarted))
 				{
-					flag4 = GetFlag(256);
+					canReassign = GetFlag(FlagReassigningItemAllowed);
 				}
 				if (!CanReassignItem)
 				{
-					flag4 = false;
+					canReassign = false;
 				}
 				EnsureVisible(GetTime(position.X));
-				double location = GetLocation(_clickTime);
-				double num7 = position.X - location;
+				double clickLocation = GetLocation(_clickTime);
+				double deltaX = position.X - clickLocation;
 				DateTime timeStart;
 				DateTime timeEnd;
-				GetShostTimeInterval(out timeStart, out timeEnd);
+				GetGhostTimeInterval(out timeStart, out timeEnd);
 				switch (_interactionMode)
 				{
 				case BarInteractionMode.Move:
 				{
-					bool ctrlKey2;
-					bool shiftKey2;
-					ElementUtil.GetMetaKeyState(out ctrlKey2, out shiftKey2);
+					bool ctrlKey;
+					bool shiftKey;
+					ElementUtil.GetMetaKeyState(out ctrlKey, out shiftKey);
 					// Holding Shift while reassigning locks the times to the item's original
 					// interval, so only the row changes.
-					if (flag4 && shiftKey2 && _interactionMode == BarInteractionMode.Move)
+					if (canReassign && shiftKey && _interactionMode == BarInteractionMode.Move)
 					{
 						timeStart = _interObject.Start;
 						timeEnd = _interObject.Finish;
@@ -520,16 +520,16 @@ namespace ILOG.Controls.Gantt
 					{
 						// The horizontal distance from the click time is applied to the original
 						// start, then snapped. The duration is kept.
-						double location2 = GetLocation(_interObject.Start);
-						timeStart = SnapTime(GetTime(location2 + num7), _editedItem, _barDefinition, _interactionMode);
+						double startLocation = GetLocation(_interObject.Start);
+						timeStart = SnapTime(GetTime(startLocation + deltaX), _editedItem, _barDefinition, _interactionMode);
 						timeEnd = timeStart + (_interObject.Finish - _interObject.Start);
 					}
 					break;
 				}
 				case BarInteractionMode.ResizeAtEnd:
 				{
-					double location3 = GetLocation(_interObject.Finish);
-					timeEnd = SnapTime(GetTime(location3 + num7), _editedItem, _barDefinition, _interactionMode);
+					double finishLocation = GetLocation(_interObject.Finish);
+					timeEnd = SnapTime(GetTime(finishLocation + deltaX), _editedItem, _barDefinition, _interactionMode);
 					// The end is clamped so it is never before the start.
 					if (timeEnd < timeStart)
 					{
@@ -539,36 +539,36 @@ namespace ILOG.Controls.Gantt
 				}
 				}
 				int newRowIndex = -1;
-				if (flag4 && _interactionMode == BarInteractionMode.Move)
+				if (canReassign && _interactionMode == BarInteractionMode.Move)
 				{
-					double y2 = position.Y;
-					int num8 = RowFromPosition(y2);
-					if (num8 != -1)
+					double y = position.Y;
+					int rowIndex = RowFromPosition(y);
+					if (rowIndex != -1)
 					{
-						EnsureRowVisible(num8);
-						object valueAt2 = RowController.GetValueAt(num8);
-						if (valueAt2 != null)
+						EnsureRowVisible(rowIndex);
+						object resource = RowController.GetValueAt(rowIndex);
+						if (resource != null)
 						{
-							if (valueAt2 != _toResource)
+							if (resource != _toResource)
 							{
-								newRowIndex = num8;
+								newRowIndex = rowIndex;
 							}
-							_toResource = valueAt2;
-							double rowPosition = GetRowPosition(num8);
-							double num9 = y2 - _clickPoint.Y;
-							if (num9 < rowPosition)
+							_toResource = resource;
+							double rowPosition = GetRowPosition(rowIndex);
+							double ghostTop = y - _clickPoint.Y;
+							if (ghostTop < rowPosition)
 							{
-								num9 = rowPosition;
+								ghostTop = rowPosition;
 							}
-							if (num9 + GetBarGhostSize.Height > rowPosition + GetRowHeight(num8))
+							if (ghostTop + GetBarGhostSize.Height > rowPosition + GetRowHeight(rowIndex))
 							{
-								double num10 = rowPosition + GetRowHeight(num8) - GetBarGhostSize.Height;
-								if (num10 > rowPosition)
+								double lowestTop = rowPosition + GetRowHeight(rowIndex) - GetBarGhostSize.Height;
+								if (lowestTop > rowPosition)
 								{
-									num9 = num10;
+									ghostTop = lowestTop;
 								}
 							}
-							SetBarGhostTop(num9);
+							SetBarGhostTop(ghostTop);
 						}
 					}
 				}
@@ -584,21 +584,21 @@ namespace ILOG.Controls.Gantt
 				// In Automatic mode, the first clear movement decides the behaviour and is not
 				// revisited. A row change or 40 px or more of vertical movement enables
 				// reassignment. A start shift of more than 40 px fixes the drag as time only.
-				if (!GetFlag(128))
+				if (!GetFlag(FlagMovingBarStarted))
 				{
 					if (newRowIndex != -1 || Math.Abs(_clickPointGanttSheet.Y - position.Y) >= 40.0)
 					{
-						SetFlag(128, value: true);
-						SetFlag(256, value: true);
+						SetFlag(FlagMovingBarStarted, value: true);
+						SetFlag(FlagReassigningItemAllowed, value: true);
 					}
 					else
 					{
-						double location4 = GetLocation(_interObject.Start);
-						double location5 = GetLocation(timeStart);
-						if (Math.Abs(location4 - location5) > 40.0)
+						double originalStartLocation = GetLocation(_interObject.Start);
+						double newStartLocation = GetLocation(timeStart);
+						if (Math.Abs(originalStartLocation - newStartLocation) > 40.0)
 						{
-							SetFlag(128, value: true);
-							SetFlag(256, value: false);
+							SetFlag(FlagMovingBarStarted, value: true);
+							SetFlag(FlagReassigningItemAllowed, value: false);
 						}
 					}
 				}
@@ -635,34 +635,34 @@ namespace ILOG.Controls.Gantt
 			HideEditingToolTip(_barDefinition);
 			// A press that never passed the drag threshold only removes the ghost and raises no
 			// event.
-			if (GetFlag(64))
+			if (GetFlag(FlagInteractionStart))
 			{
-				SetFlag(64, value: false);
+				SetFlag(FlagInteractionStart, value: false);
 				HideBarGhost();
 			}
-			else if (GetFlag(2))
+			else if (GetFlag(FlagReaffectingItem))
 			{
-				bool flag = GetFlag(6);
-				SetFlag(6, value: false);
-				SetFlag(2, value: false);
+				bool copying = GetFlag(FlagCopyingItem);
+				SetFlag(FlagCopyingItem, value: false);
+				SetFlag(FlagReaffectingItem, value: false);
 				HideBarGhost();
 				if (validate)
 				{
-					OnReassignItem(_editedItem, _toResource, flag);
+					OnReassignItem(_editedItem, _toResource, copying);
 				}
 				_editedItem = null;
 				_toResource = null;
 				SetCustomCursor(null);
 			}
-			else if (GetFlag(1))
+			else if (GetFlag(FlagMovingBar))
 			{
-				SetFlag(1, value: false);
+				SetFlag(FlagMovingBar, value: false);
 				HideBarGhost();
 				if (validate)
 				{
 					DateTime timeStart;
 					DateTime timeEnd;
-					GetShostTimeInterval(out timeStart, out timeEnd);
+					GetGhostTimeInterval(out timeStart, out timeEnd);
 					BeforeEditBarEventArgs beforeEditBarEventArgs = new BeforeEditBarEventArgs
 					{
 						BarDefinition = _barDefinition,

@@ -984,7 +984,7 @@ namespace ILOG.Controls.Gantt
 
 					DateTime tentativeStart;
 					DateTime tentativeFinish;
-					this.GetShostTimeInterval(out tentativeStart, out tentativeFinish);
+					this.GetGhostTimeInterval(out tentativeStart, out tentativeFinish);
 
 					switch (this._interactionMode)
 					{
@@ -1079,7 +1079,7 @@ namespace ILOG.Controls.Gantt
 				{
 					DateTime tentativeStart;
 					DateTime tentativeFinish;
-					this.GetShostTimeInterval(out tentativeStart, out tentativeFinish);
+					this.GetGhostTimeInterval(out tentativeStart, out tentativeFinish);
 
 					BeforeEditBarEventArgs e = new BeforeEditBarEventArgs();
 					e.BarDefinition = this._barDefinition;
