@@ -262,36 +262,36 @@ namespace ILOG.Controls.Gantt
 			{
 				_needCellsUpdate = false;
 				StoreControlLayoutProperties();
-				bool flag = true;
-				int num = _cellsPresenter.Children.Count;
+				bool isFirstCell = true;
+				int cellCount = _cellsPresenter.Children.Count;
 				TimeUnit timeUnit = TimeUnit;
 				TimeSpan timeSpan = UnitDuration;
-				int num2 = Steps;
+				int steps = Steps;
 				// Layout starts at the unit step before the first visible time, so the first cell
 				// can start left of the visible area and be clipped.
-				DateTime dateTime = TimeUtil.GetPreviousTime(OwningTimeScale.FirstVisibleTime, timeUnit, timeSpan, num2);
-				int num3 = 0;
-				double num4 = GetLocation(dateTime);
+				DateTime dateTime = TimeUtil.GetPreviousTime(OwningTimeScale.FirstVisibleTime, timeUnit, timeSpan, steps);
+				int reusedCount = 0;
+				double cellStart = GetLocation(dateTime);
 				// Existing cells are reused in order, and new cells are created only when the span
 				// needs more. Any cells left over are removed after the loop.
-				while (num4 < size.Width)
+				while (cellStart < size.Width)
 				{
 					TimeScaleCell timeScaleCell;
-					bool flag2 = false;
-					if (num3 < num)
+					bool isNewCell = false;
+					if (reusedCount < cellCount)
 					{
-						timeScaleCell = (_cellsPresenter.Children[num3] as TimeScaleCell);
+						timeScaleCell = _cellsPresenter.Children[reusedCount] as TimeScaleCell;
 						timeScaleCell.InvalidateMeasure();
 						timeScaleCell.InvalidateArrange();
 						// This clears the width from the previous pass so that DesiredSize
 						// reflects the text instead of the old cell width.
 						timeScaleCell.Width = double.NaN;
-						num3++;
+						reusedCount++;
 					}
 					else
 					{
 						timeScaleCell = CreateCell();
-						flag2 = true;
+						isNewCell = true;
 					}
 					timeScaleCell.Format = Format;
 					timeScaleCell.DateTime = dateTime;
@@ -299,7 +299,7 @@ namespace ILOG.Controls.Gantt
 					timeScaleCell.HorizontalAlignment = CellAlignment;
 					// A new cell is added to the presenter before it is measured, so it is in the
 					// visual tree when its size is taken.
-					if (flag2)
+					if (isNewCell)
 					{
 						_cellsPresenter.Children.Add(timeScaleCell);
 					}
@@ -307,27 +307,27 @@ namespace ILOG.Controls.Gantt
 					// be.
 					timeScaleCell.Measure(new Size(double.PositiveInfinity, size.Height));
 					double width = timeScaleCell.DesiredSize.Width;
-					double position = num4 + width;
+					double position = cellStart + width;
 					DateTime time = OwningTimeScale.GetTime(position);
 					// The cell end is the time reached after the text width, pushed to a unit
 					// step. It is never before the next step, so a cell spans at least one unit.
 					// For example, with 20 px per unit and text needing 30 px, the end falls
 					// inside the second unit and is moved past it, so the cell spans two units (40
 					// px).
-					DateTime nextTime = TimeUtil.GetNextTime(dateTime, timeUnit, timeSpan, num2);
+					DateTime nextTime = TimeUtil.GetNextTime(dateTime, timeUnit, timeSpan, steps);
 					if (time < nextTime)
 					{
 						time = nextTime;
 					}
 					else if (time > nextTime)
 					{
-						time = TimeUtil.GetNextTime(time, timeUnit, timeSpan, num2);
+						time = TimeUtil.GetNextTime(time, timeUnit, timeSpan, steps);
 					}
-					double val = GetLocation(time);
-					val = Math.Min(val, size.Width);
+					double cellEnd = GetLocation(time);
+					cellEnd = Math.Min(cellEnd, size.Width);
 					// Only the first cell can begin left of 0. Its leading grid line is hidden so
 					// that no line is drawn at the clipped edge.
-					if (flag && num4 < 0.0)
+					if (isFirstCell && cellStart < 0.0)
 					{
 						timeScaleCell.SetGridLineVisibility(false);
 					}
@@ -337,16 +337,16 @@ namespace ILOG.Controls.Gantt
 					}
 					// Both edges are clipped: the start to 0 and the end to the row width. For
 					// example, a cell from -15 to 25 gets a width of 25.
-					timeScaleCell.Width = Math.Max(0.0, val - Math.Max(0.0, num4));
-					num4 = val;
+					timeScaleCell.Width = Math.Max(0.0, cellEnd - Math.Max(0.0, cellStart));
+					cellStart = cellEnd;
 					dateTime = time;
-					flag = false;
+					isFirstCell = false;
 				}
 				// The index stays fixed because each RemoveAt shifts the remaining surplus cells
 				// down to it.
-				for (int num5 = num3; num5 < num; num5++)
+				for (int i = reusedCount; i < cellCount; i++)
 				{
-					_cellsPresenter.Children.RemoveAt(num3);
+					_cellsPresenter.Children.RemoveAt(reusedCount);
 				}
 			}
 		}
