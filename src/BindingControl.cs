@@ -12,7 +12,7 @@ namespace ILOG.Controls.Gantt {
 		#region Value
 
 		public object Value {
-			get { return (object)GetValue(ValueProperty); }
+			get { return GetValue(ValueProperty); }
 			set { SetValue(ValueProperty, value); }
 		}
 

@@ -46,7 +46,7 @@ namespace ILOG.Controls.Gantt {
         /// </summary>
         public bool CanReassignItem {
             get { return (bool)GetValue(CanReassignItemProperty); }
-            set { SetValue(CanReassignItemProperty, value as object); }
+            set { SetValue(CanReassignItemProperty, value); }
         }
         /// <summary>
         /// Identifies the <see cref="P:CanReassignItem"/> dependency property.
@@ -62,7 +62,7 @@ namespace ILOG.Controls.Gantt {
         /// </summary>
         public bool CanCopyItem {
             get { return (bool)GetValue(CanCopyItemProperty); }
-            set { SetValue(CanCopyItemProperty, value as object); }
+            set { SetValue(CanCopyItemProperty, value); }
         }
 
         /// <summary>

@@ -1039,7 +1039,7 @@ namespace ILOG.Controls.Gantt
             bottomRow.Steps = defaultVals.Steps;
             bottomRow.CellAlignment = defaultVals.HorizontalAlignment;
 
-            (((FrameworkElement)tempCell).Parent as TimeScaleCellsPresenter).Children.Remove(tempCell);
+            (tempCell.Parent as TimeScaleCellsPresenter).Children.Remove(tempCell);
         }
 
         /// <summary>
@@ -1123,7 +1123,7 @@ namespace ILOG.Controls.Gantt
             topRow.Steps = superiorStep.Steps;
             topRow.CellAlignment = superiorStep.HorizontalAlignment;
 
-            (((FrameworkElement)tempCell).Parent as TimeScaleCellsPresenter).Children.Remove(tempCell);
+            (tempCell.Parent as TimeScaleCellsPresenter).Children.Remove(tempCell);
         }
 
         /// <summary>

@@ -1812,13 +1812,12 @@ namespace ILOG.Controls.Gantt
 		{
 			if (obj == this)
 				return true;
-			WorkCalendar cal = obj as WorkCalendar;
-			if (cal == null)
+			if (obj == null)
 				return false;
-			return cal._baseCalendar == _baseCalendar &&
-				cal._name == _name &&
-				SameWorkingDays(cal._workingDays, _workingDays) &&
-                SamePeriods(cal._periods, _periods);
+			return obj._baseCalendar == _baseCalendar &&
+				obj._name == _name &&
+				SameWorkingDays(obj._workingDays, _workingDays) &&
+                SamePeriods(obj._periods, _periods);
 		}
 	}
 }
