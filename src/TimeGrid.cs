@@ -325,7 +325,7 @@ namespace ILOG.Controls.Gantt {
 				DependencyProperty.Register("MinStripSize",
 																		typeof(double),
 																		typeof(TimeGrid),
-																		new PropertyMetadata(20.0, OnMinTripSizeChanged));
+																		new PropertyMetadata(20.0, OnMinStripSizeChanged));
 
 		/// <summary>Gets or sets the minimum size for a non working area to be drawn. It is also used
 		/// to skip ahead in time when days become too small, so that the display doesn't become
@@ -335,7 +335,7 @@ namespace ILOG.Controls.Gantt {
 			get { return (double)GetValue(MinStripSizeProperty); }
 			set { SetValue(MinStripSizeProperty, value); }
 		}
-		private static void OnMinTripSizeChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
+		private static void OnMinStripSizeChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
 			((TimeGrid)o).InvalidateGridLayout();
 		}
 		#endregion
